@@ -5,12 +5,10 @@ using System.Web;
 using System.IO;
 using System.Net;
 using Senparc.Weixin;
-using Senparc.Weixin.MP.Agent;
 using Senparc.Weixin.MP.Context;
 using Senparc.Weixin.MP.Entities;
 using Senparc.Weixin.MP.MessageHandlers;
 using Senparc.Weixin.MP.Helpers;
-using Senparc.Weixin.MP.AdvancedAPIs;
 using WeiLorrovan.WeixinExtensions.CustomSpider;
 using WeiLorrovan.Models;
 
@@ -123,6 +121,7 @@ namespace WeiLorrovan.WeixinExtensions
                 db.User.Add(newUser);
                 db.SaveChanges();
                 HttpWebRequest myHttpWebRequest = (HttpWebRequest)WebRequest.Create("http://wechat-app.example/weixin/GetTimeTable?openid=" + currentOpenID) as HttpWebRequest;
+                myHttpWebRequest.GetResponse().Close();
                 responseMessage.Content = "绑定成功！";
             }
             else

@@ -80,6 +80,14 @@ namespace WeiLorrovan.WeixinExtensions.CustomSpider
         public List<GPARecord> GPADetail;
     }
 
+    public class GPASummary
+    {
+        public string courseNum { set; get; }
+        public string average { set; get; }
+        public string totalCredit { set; get; }
+        public string gpa { set; get; }
+    }
+
     public class SemesterGPA
     {
         public string year { set; get; }

@@ -1,0 +1,1 @@
+<%@ Application Inherits="WeiLorrovan.MvcApplication" Language="C#" %>
