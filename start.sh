@@ -3,7 +3,7 @@
 # school stand-in on 127.0.0.1:8081; runs in the foreground, Ctrl-C or SIGTERM stops all it started.
 set -e
 cd "$(dirname "$0")"
-command -v fastcgi-mono-server4 nginx sqlite3 >/dev/null ||
+hash fastcgi-mono-server4 nginx sqlite3 2>/dev/null ||
   { apt-get update -q && DEBIAN_FRONTEND=noninteractive apt-get install -yq mono-complete mono-fastcgi-server4 nginx-light sqlite3; }
 dotnet build src -v q -nologo
 mkdir -p src/App_Data

@@ -33,7 +33,7 @@ public class JobTests
     public void ServerUrlCheckEchoesOnlyWithRightSignature()
     {
         Assert.Equal("hello", Client().DownloadString(Query + Signature + "&echostr=hello"));
-        Assert.Equal("failed:bad," + Signature, Client().DownloadString(Query + "bad&echostr=hello"));
+        Assert.Equal("failed:bad", Client().DownloadString(Query + "bad&echostr=hello"));
     }
 
     [Fact]

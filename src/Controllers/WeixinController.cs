@@ -24,7 +24,7 @@ namespace WeiLorrovan.Controllers
             }
             else
             {
-                return Content("failed:" + signature + "," + CheckSignature.GetSignature(timestamp, nonce, Token));
+                return Content("failed:" + signature);
             }
         }
 
@@ -63,6 +63,7 @@ namespace WeiLorrovan.Controllers
 
             }
             db.SaveChanges();
+            db.Dispose();
             return Content("0");
         }
 

@@ -83,6 +83,7 @@ namespace WeiLorrovan.WeixinExtensions
                 DBEntities db = new DBEntities();
                 string currentOpenID = requestMessage.FromUserName;
                 int flag = db.User.Count(p => p.openID == currentOpenID);
+                db.Dispose();
                 if (flag == 0)
                 {
                     responsemessage.Content = "亲，你还未绑定账号哟！\n请按如下格式绑定你的账号:" + "\n#学号#公共数据平台密码\n";
@@ -128,6 +129,7 @@ namespace WeiLorrovan.WeixinExtensions
             {
                 responseMessage.Content = "你已经绑定过了哦^_^";
             }
+            db.Dispose();
 
             return responseMessage;
         }
