@@ -4,7 +4,6 @@ using System.Net;
 using System.Text;
 using System.Xml.Linq;
 using WeiLorrovan.WeixinExtensions.CustomSpider;
-using WeiLorrovan.WeixinExtensions.WeixinExtensions.CustomSpider;
 using Xunit;
 
 // Run from tests/bin by test.sh: talks to the app it started as the WeChat platform would; the school stand-in serves the spiders.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using WeiLorrovan.WeixinExtensions.SpiderHelper;
 
-namespace WeiLorrovan.WeixinExtensions.WeixinExtensions.CustomSpider
+namespace WeiLorrovan.WeixinExtensions.CustomSpider
 {
     class ExamTableSpider
     {
