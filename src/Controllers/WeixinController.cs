@@ -46,20 +46,12 @@ namespace WeiLorrovan.Controllers
         {
             DBEntities db = new DBEntities();
             User currentUser = db.User.Single(p => p.openID == openid);
-            string stuNo = currentUser.stuNo;
-            string password = currentUser.password;
 
-            List<Lesson> timetableList = TimetableSpider.GetTimetable(stuNo).lessonList;
+            List<Lesson> timetableList = TimetableSpider.GetTimetable(currentUser.stuNo).lessonList;
 
             foreach (Lesson lesson in timetableList)
             {
-                string day = lesson.day;
-                string time = lesson.time;
-                string lessonName = lesson.lessonName;
-                string teacher = lesson.teacher;
-                string place = lesson.place;
-                string week = lesson.week;
-                db.Timetable.Add(new Timetable() { openID=openid,day=day,time=time,lessonName=lessonName,teacher=teacher,place=place,week=week });
+                db.Timetable.Add(new Timetable() { openID=openid,day=lesson.day,time=lesson.time,lessonName=lesson.lessonName,teacher=lesson.teacher,place=lesson.place,week=lesson.week });
 
             }
             db.SaveChanges();

@@ -45,13 +45,10 @@ namespace WeiLorrovan.WeixinExtensions
         {
             var responseMessage = CreateResponseMessage<ResponseMessageText>();
 
-            List<CustomCommand.Command> commandList=CustomCommand.CommandList;
-            
             string desc1 = String.Empty;
-            foreach (CustomCommand.Command com in commandList)
+            foreach (CustomCommand.Command com in CustomCommand.CommandList)
             {
-                string desc2 = String.Format("回复【{0}】\t查看{1}\n", com.commandShortcut, com.commandName);
-                desc1 += desc2;
+                desc1 += String.Format("回复【{0}】\t查看{1}\n", com.commandShortcut, com.commandName);
             }
 
             string desc3 = "欢迎关注示例微助手！请按如下格式绑定你的账号以获得更多实用的功能:" + "\n#学号#公共数据平台密码\n";
@@ -121,7 +118,7 @@ namespace WeiLorrovan.WeixinExtensions
                 User newUser = new User() { openID = currentOpenID, password = password, stuNo = studentNo };
                 db.User.Add(newUser);
                 db.SaveChanges();
-                HttpWebRequest myHttpWebRequest = (HttpWebRequest)WebRequest.Create("http://wechat-app.example/weixin/GetTimeTable?openid=" + currentOpenID) as HttpWebRequest;
+                HttpWebRequest myHttpWebRequest = (HttpWebRequest)WebRequest.Create("http://wechat-app.example/weixin/GetTimeTable?openid=" + currentOpenID);
                 myHttpWebRequest.GetResponse().Close();
                 responseMessage.Content = "绑定成功！";
             }
