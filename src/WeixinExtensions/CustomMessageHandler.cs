@@ -45,14 +45,14 @@ namespace WeiLorrovan.WeixinExtensions
         {
             var responseMessage = CreateResponseMessage<ResponseMessageText>();
 
-            string desc1 = String.Empty;
+            string commandMenu = String.Empty;
             foreach (CustomCommand.Command com in CustomCommand.CommandList)
             {
-                desc1 += String.Format("回复【{0}】\t查看{1}\n", com.commandShortcut, com.commandName);
+                commandMenu += String.Format("回复【{0}】\t查看{1}\n", com.commandShortcut, com.commandName);
             }
 
-            string desc3 = "欢迎关注示例微助手！请按如下格式绑定你的账号以获得更多实用的功能:" + "\n#学号#公共数据平台密码\n";
-            responseMessage.Content = desc3 + desc1;
+            string welcome = "欢迎关注示例微助手！请按如下格式绑定你的账号以获得更多实用的功能:" + "\n#学号#公共数据平台密码\n";
+            responseMessage.Content = welcome + commandMenu;
             return responseMessage;
         }
 

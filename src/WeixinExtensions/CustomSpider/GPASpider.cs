@@ -20,51 +20,51 @@ namespace WeiLorrovan.WeixinExtensions.CustomSpider
             HtmlAgilityPack.HtmlNode htmlNode = htmlDocument.DocumentNode;
 
 
-            HtmlAgilityPack.HtmlNodeCollection tables1 = htmlNode.SelectNodes(@"/html[1]/body[1]/table[1]/tbody[1]/tr");
-            HtmlAgilityPack.HtmlNodeCollection tables2 = htmlNode.SelectNodes(@"/html[1]/body[1]/div[3]/table[1]/tbody[1]/tr");
+            HtmlAgilityPack.HtmlNodeCollection semesterRows = htmlNode.SelectNodes(@"/html[1]/body[1]/table[1]/tbody[1]/tr");
+            HtmlAgilityPack.HtmlNodeCollection courseRows = htmlNode.SelectNodes(@"/html[1]/body[1]/div[3]/table[1]/tbody[1]/tr");
 
             GPAEntity result = new GPAEntity();
 
 
 
 
-            List<SemesterGPA> list1 = new List<SemesterGPA>();
-            List<GPARecord> list2 = new List<GPARecord>();
+            List<SemesterGPA> semesterGPAList = new List<SemesterGPA>();
+            List<GPARecord> gpaRecordList = new List<GPARecord>();
 
 
-            if (tables1 != null)
+            if (semesterRows != null)
             {
-                for (int i = 0; i < tables1.Count - 2; i++)
+                for (int i = 0; i < semesterRows.Count - 2; i++)
                 {
-                    string year = tables1[i].SelectSingleNode("./td[1]").InnerText.Trim();
-                    string semester = tables1[i].SelectSingleNode("./td[2]").InnerText.Trim();
-                    string courseNum = tables1[i].SelectSingleNode("./td[3]").InnerText.Trim();
-                    string average = tables1[i].SelectSingleNode("./td[4]").InnerText.Trim();
-                    string totalCredit = tables1[i].SelectSingleNode("./td[5]").InnerText.Trim();
-                    string gpa = tables1[i].SelectSingleNode("./td[6]").InnerText.Trim();
-                    list1.Add(new SemesterGPA() { year = year, semester = semester, courseNum = courseNum, average = average, totalCredit = totalCredit, gpa = gpa });
+                    string year = semesterRows[i].SelectSingleNode("./td[1]").InnerText.Trim();
+                    string semester = semesterRows[i].SelectSingleNode("./td[2]").InnerText.Trim();
+                    string courseNum = semesterRows[i].SelectSingleNode("./td[3]").InnerText.Trim();
+                    string average = semesterRows[i].SelectSingleNode("./td[4]").InnerText.Trim();
+                    string totalCredit = semesterRows[i].SelectSingleNode("./td[5]").InnerText.Trim();
+                    string gpa = semesterRows[i].SelectSingleNode("./td[6]").InnerText.Trim();
+                    semesterGPAList.Add(new SemesterGPA() { year = year, semester = semester, courseNum = courseNum, average = average, totalCredit = totalCredit, gpa = gpa });
                 }
-                result.GPAOverall = list1;
+                result.GPAOverall = semesterGPAList;
                 result.summary = new GPASummary() { 
-                    courseNum=tables1[tables1.Count - 2].SelectSingleNode("./th[2]").InnerText.Trim(),
-                    average=tables1[tables1.Count - 2].SelectSingleNode("./th[3]").InnerText.Trim(),
-                    totalCredit=tables1[tables1.Count - 2].SelectSingleNode("./th[4]").InnerText.Trim(),
-                    gpa=tables1[tables1.Count -2].SelectSingleNode("./th[5]").InnerText.Trim()
+                    courseNum=semesterRows[semesterRows.Count - 2].SelectSingleNode("./th[2]").InnerText.Trim(),
+                    average=semesterRows[semesterRows.Count - 2].SelectSingleNode("./th[3]").InnerText.Trim(),
+                    totalCredit=semesterRows[semesterRows.Count - 2].SelectSingleNode("./th[4]").InnerText.Trim(),
+                    gpa=semesterRows[semesterRows.Count -2].SelectSingleNode("./th[5]").InnerText.Trim()
                 };
             }
-            if (tables2 != null)
+            if (courseRows != null)
             {
-                for (int i = 0; i < tables2.Count ; i++)
+                for (int i = 0; i < courseRows.Count ; i++)
                 {
-                    string semester = tables2[i].SelectSingleNode("./td[1]").InnerText.Trim();
-                    string courseName = tables2[i].SelectSingleNode("./td[4]").InnerText.Trim();
-                    string courseType = tables2[i].SelectSingleNode("./td[5]").InnerText.Trim();
-                    string credit = tables2[i].SelectSingleNode("./td[6]").InnerText.Trim();
-                    string score = tables2[i].SelectSingleNode("./td[8]").InnerText.Trim();
-                    string gpa = tables2[i].SelectSingleNode("./td[9]").InnerText.Trim();
-                    list2.Add(new GPARecord() {semester=semester,courseName=courseName,courseType=courseType,credit=credit,score=score,gpa=gpa});
+                    string semester = courseRows[i].SelectSingleNode("./td[1]").InnerText.Trim();
+                    string courseName = courseRows[i].SelectSingleNode("./td[4]").InnerText.Trim();
+                    string courseType = courseRows[i].SelectSingleNode("./td[5]").InnerText.Trim();
+                    string credit = courseRows[i].SelectSingleNode("./td[6]").InnerText.Trim();
+                    string score = courseRows[i].SelectSingleNode("./td[8]").InnerText.Trim();
+                    string gpa = courseRows[i].SelectSingleNode("./td[9]").InnerText.Trim();
+                    gpaRecordList.Add(new GPARecord() {semester=semester,courseName=courseName,courseType=courseType,credit=credit,score=score,gpa=gpa});
                 }
-                result.GPADetail = list2;
+                result.GPADetail = gpaRecordList;
             }
             return result;
         }
